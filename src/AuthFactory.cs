@@ -165,9 +165,9 @@ namespace SoldeVex.PriveBex.Business.Core
                         }
                     }
                 }
-                // These checks receive UserNameCheck, which is empty for directory logins. In that
-                // case they do not get the name that was typed.
-                bool checkActiveUser = UserData.VerifyUserIsActive(UserNameCheck);
+                // These checks receive the found user's own UserName, which directory logins, found by
+                // LDAP name, also have.
+                bool checkActiveUser = UserData.VerifyUserIsActive(user.UserName);
                 if (!checkActiveUser)
                 {
                     result.message.type = MessageType.Error;
@@ -175,7 +175,7 @@ namespace SoldeVex.PriveBex.Business.Core
                     return result;
                 }
 
-                string checkValidDate = UserData.VerifyUserValidDate(UserNameCheck);
+                string checkValidDate = UserData.VerifyUserValidDate(user.UserName);
                 // "0" means the validity period has not started and "1" means it has ended. Any
                 // other value lets the login continue.
                 if (checkValidDate == "0")
@@ -191,7 +191,7 @@ namespace SoldeVex.PriveBex.Business.Core
                     return result;
                 }
 
-                bool checkUserIsLock = UserData.VerifyUserIsLock(UserNameCheck);
+                bool checkUserIsLock = UserData.VerifyUserIsLock(user.UserName);
                 if (checkUserIsLock)
                 {
                     result.message.type = MessageType.Error;

@@ -91,7 +91,7 @@ namespace SoldeVex.PriveBex.Business.Core
 
                 //Check User Active Status
 
-                bool userActive = UserERecruitment.VerifyUserIsActive(userNameField);
+                bool userActive = UserERecruitment.VerifyUserIsActive(user.UserName);
                 if(!userActive)
                 {
                     result.message.type = MessageType.Error;
@@ -100,7 +100,7 @@ namespace SoldeVex.PriveBex.Business.Core
                 }
 
 
-                string userValidDate = UserERecruitment.VerifyUserValidDate(userNameField);
+                string userValidDate = UserERecruitment.VerifyUserValidDate(user.UserName);
 
                 if (userValidDate == "0")
                 {
@@ -115,7 +115,7 @@ namespace SoldeVex.PriveBex.Business.Core
                     return result;
                 }
 
-                bool userLock = UserERecruitment.VerifyUserIsLock(userNameField);
+                bool userLock = UserERecruitment.VerifyUserIsLock(user.UserName);
                 if (userLock)
                 {
                     result.message.type = MessageType.Error;

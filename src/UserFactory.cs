@@ -581,6 +581,8 @@ namespace SoldeVex.PriveBex.Business.Core
                 {
                     #region Process to Insert Each Data and Return LogStatus Value
 
+                    ErrorMessage = string.Empty;
+
                     string FullName, UserName, EmployeeID, UserType, AuthType, Password, Roles, Profile, PhotoName, ChangeBy = String.Empty;
                     FullName = dt["FullName"].ToString();
                     UserName = dt["UserName"].ToString();
