@@ -25,6 +25,9 @@ namespace SoldeVex.PriveBex.Core.Authentication
         /// </summary>
         public bool IsAuthenticated(string domain, string ldapID, string password)
         {
+            // A bind with an empty password is taken as anonymous, which proves nothing about the user.
+            if (string.IsNullOrEmpty(password))
+                return false;
             string account = string.Format(userNamePattern, domain, ldapID);
             try
             {
