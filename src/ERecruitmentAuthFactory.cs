@@ -304,6 +304,8 @@ namespace SoldeVex.PriveBex.Business.Core
                         string sqlCommand = "SELECT SUBSTRING(CONVERT(varchar(40), NEWID()),0,9) AS P";
                         string errorMessage = string.Empty;
                         System.Collections.Generic.List<System.Collections.Generic.Dictionary<string, object>> dt = dbAccess.ExecuteToDictionary(_params, ref ORMParams, sqlCommand, ref errorMessage);
+                        if (!string.IsNullOrWhiteSpace(errorMessage))
+                            throw new Exception(errorMessage);
 
                         if (dt.Count() > 0) {
                             Password = SecurityFactory.Instance.Hash(dt.FirstOrDefault()["P"].ToString());
