@@ -41,7 +41,7 @@ CREATE TABLE PCMEPGENPARAM (Parameter text, Value1 text, Value2 text);
 CREATE TABLE PCMEPLOGLOGIN (
     LogID integer, UserID text, EmployeeID text, LDAPID text, SessionID text, LoginDateTime text,
     LogoutDateTime text, FailedStatus text, LoginStatus text, ErrorMessage text, LockStatus text, Checked text,
-    IPTarget text, HostTarget text, PortTarget text, SSLTarget text, IPOriginal text, IPProxy text, HostProxy text
+    IPTarget text, HostTarget text, PortTarget text, SSLTarget text, IPOriginal text, HostOriginal text, IPProxy text, HostProxy text
 );
 
 CREATE TABLE PCMEPLOGACCESSMENU (
@@ -89,7 +89,7 @@ INSERT INTO PCMEPGENPARAM (Parameter, Value1, Value2) VALUES
     ('SUBJECTMAILCHANGEPASS', 'Your password has been changed', NULL),
     ('BODYMAILCHANGEPASS', '<p>Dear @FullName,</p><p>the password of user @UserName was changed on @ChangeDate.</p>', NULL),
     ('PCMEPUSERGENERATEMAIL', 'SUBJECT', 'Your user account'),
-    ('PCMEPUSERGENERATEMAIL', 'BODY', '<p>Employee @EmployeeID: your user @UserName (@UserType) has the password @Password.</p><p>Roles: @Roles. Profile: @Profile. Made by @CreateBy on @ChangeDate.</p>');
+    ('PCMEPUSERGENERATEMAIL', 'BODY', '<p>Employee @EmployeeID: your user @UserName (@UserType) has the password @Password (hint: @PasswordHit).</p><p>Roles: @Roles. Profile: @Profile. Made by @CreateBy on @ChangeDate.</p>');
 
 INSERT INTO SMESSAGE (MessageCode, LangID, MessageText) VALUES
     ('BSNOACTIV', 'EN', 'Your user has not signed in for {0} days. Please contact your administrator.'),

@@ -554,6 +554,7 @@ namespace SoldeVex.PriveBex.Business.Core
                 ldf.Add(new SolreraDataField { FieldName = "PortTarget", FieldDataType = DataType.Varchar, DataValue = PortTarget });
                 ldf.Add(new SolreraDataField { FieldName = "SSLTarget", FieldDataType = DataType.Varchar, DataValue = SSLTarget });
                 ldf.Add(new SolreraDataField { FieldName = "IPOriginal", FieldDataType = DataType.Varchar, DataValue = IPOriginal });
+                ldf.Add(new SolreraDataField { FieldName = "HostOriginal", FieldDataType = DataType.Varchar, DataValue = HostOriginal });
                 ldf.Add(new SolreraDataField { FieldName = "IPProxy", FieldDataType = DataType.Varchar, DataValue = IPProxy });
                 ldf.Add(new SolreraDataField { FieldName = "HostProxy", FieldDataType = DataType.Varchar, DataValue = HostProxy });
 
@@ -837,8 +838,8 @@ namespace SoldeVex.PriveBex.Business.Core
                             bodyEmail = bodyEmail.Replace("@CompanyID", user["CompanyID"].ToString());
                             bodyEmail = bodyEmail.Replace("@UserType", user["UserType"].ToString());
                             bodyEmail = bodyEmail.Replace("@PasswordPattern", user["PasswordPattern"].ToString());
-                            bodyEmail = bodyEmail.Replace("@Password", user["Password"].ToString());
                             bodyEmail = bodyEmail.Replace("@PasswordHit", user["PasswordHit"].ToString());
+                            bodyEmail = bodyEmail.Replace("@Password", user["Password"].ToString());
                             bodyEmail = bodyEmail.Replace("@Roles", user["Roles"].ToString());
                             bodyEmail = bodyEmail.Replace("@Profile", user["Profile"].ToString());
                             bodyEmail = bodyEmail.Replace("@Lock", user["Lock"].ToString());

@@ -86,7 +86,7 @@ namespace SoldeVex.PriveBex.Business.Core.Tests
             Fixture.User("failing");
             Fixture.Sql("DELETE FROM PCMEPLOGLOGIN WHERE UserID = 'failing'");
             SolreraMessage msg = new SolreraMessage();
-            Action<string, string> log = (session, failure) => UserFactory.Instance.SaveLoginLog("failing", "E1", "", session, "", failure == "" ? "S" : "E", "", "", "", "", "", "", "", "", "C1", false, "EN", failure, ref msg);
+            Action<string, string> log = (session, failure) => UserFactory.Instance.SaveLoginLog("failing", "E1", "", session, "", failure == "" ? "S" : "E", "", "", "", "", "", "origin", "", "", "C1", false, "EN", failure, ref msg);
 
             log("f1", "wrong");
             log("f2", "wrong");
@@ -100,6 +100,7 @@ namespace SoldeVex.PriveBex.Business.Core.Tests
             string error = "";
             UserFactory.Instance.UpdateLoginLog("failing", "ok", ref error);
             Assert.NotEqual("", Fixture.Value("SELECT LogoutDateTime FROM PCMEPLOGLOGIN WHERE SessionID = 'ok' AND UserID = 'failing'"));
+            Assert.Equal("origin", Fixture.Value("SELECT HostOriginal FROM PCMEPLOGLOGIN WHERE SessionID = 'ok' AND UserID = 'failing'"));
         }
 
         [Fact]
@@ -133,7 +134,7 @@ namespace SoldeVex.PriveBex.Business.Core.Tests
             Fixture.Sql("INSERT INTO PHRPA0012 VALUES ('E9', @p0, @p1, '0010', 'e9@example.org')", Day(-1), Day(1));
             var users = new[]
             {
-                new Dictionary<string, object>() { { "EmployeeID", "E9" }, { "UserName", "gen1" }, { "UserType", "all" }, { "Password", "pw" } },
+                new Dictionary<string, object>() { { "EmployeeID", "E9" }, { "UserName", "gen1" }, { "UserType", "all" }, { "Password", "pw" }, { "PasswordHit", "usual" } },
                 new Dictionary<string, object>() { { "EmployeeID", "" }, { "UserName", "gen2" } }
             };
 
@@ -143,7 +144,7 @@ namespace SoldeVex.PriveBex.Business.Core.Tests
             Assert.Equal("2", Fixture.Value("SELECT COUNT(*) FROM PCMEPUSERGENERATEDMAIL"));
             string error = "";
             UserFactory.Instance.ServiveSendEmailToUser("PCMEPUSERGENERATEDMAIL", ref error);
-            Assert.Contains("Employee E9: your user gen1 (all) has the password pw.", Fixture.Mail("e9@example.org"));
+            Assert.Contains("Employee E9: your user gen1 (all) has the password pw (hint: usual).", Fixture.Mail("e9@example.org"));
         }
 
         [Fact]
