@@ -1,4 +1,6 @@
+using SoldeVex.PriveBex.Core.Util;
 using SoldeVex.PriveBex.Data.Access;
+using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
@@ -26,6 +28,14 @@ namespace SoldeVex.PriveBex.Business.Core.Tests
         public static string Value(string sql, params object[] values)
         {
             return Rows(sql, values).Single().Values.Single().ToString();
+        }
+
+        /// <summary>
+        /// A date as the database stores it (yyyyMMdd), days from today.
+        /// </summary>
+        public static string Day(int days)
+        {
+            return DateConverter.Instance.DatetimeToDateStrDB8(DateTime.Now.AddDays(days));
         }
 
         /// <summary>

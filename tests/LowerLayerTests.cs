@@ -1,4 +1,3 @@
-using SoldeVex.PriveBex.Core.Util;
 using SoldeVex.PriveBex.Data.Access;
 using System;
 using System.Collections.Generic;
@@ -9,20 +8,15 @@ namespace SoldeVex.PriveBex.Business.Core.Tests
 {
     public class LowerLayerTests
     {
-        private static string Day(int days)
-        {
-            return DateConverter.Instance.DatetimeToDateStrDB8(DateTime.Now.AddDays(days));
-        }
-
         [Fact]
         public void RangeOperatorsSelectTheRowsValidToday()
         {
             Fixture.Sql("DELETE FROM PCUSTROLE WHERE RoleId LIKE 'RANGE%'");
             Fixture.Sql("INSERT INTO PCUSTROLE VALUES ('RANGE1', 'valid', @p0, @p1), ('RANGE2', 'ended', @p2, @p3), ('RANGE3', 'later', @p4, @p5)",
-                Day(-1), Day(1), Day(-9), Day(-1), Day(1), Day(9));
+                Fixture.Day(-1), Fixture.Day(1), Fixture.Day(-9), Fixture.Day(-1), Fixture.Day(1), Fixture.Day(9));
             List<WhereClause> where = new List<WhereClause>();
-            where.Add(new WhereClause() { FieldName = "StartDate", Operator = WhereClauseOperator.GreaterThanEqual, TargetValue = Day(0) });
-            where.Add(new WhereClause() { FieldName = "EndDate", Operator = WhereClauseOperator.LessThanEqual, TargetValue = Day(0) });
+            where.Add(new WhereClause() { FieldName = "StartDate", Operator = WhereClauseOperator.GreaterThanEqual, TargetValue = Fixture.Day(0) });
+            where.Add(new WhereClause() { FieldName = "EndDate", Operator = WhereClauseOperator.LessThanEqual, TargetValue = Fixture.Day(0) });
             where.Add(new WhereClause() { FieldName = "RoleId", Operator = WhereClauseOperator.NotEqual, TargetValue = "OTHER" });
 
             var rows = DatabaseFactory.Create().GetData("PCUSTROLE", where).Where(r => r["RoleId"].ToString().StartsWith("RANGE"));

@@ -1,5 +1,4 @@
 using SoldeVex.PriveBex.Core.Application.Message;
-using SoldeVex.PriveBex.Core.Util;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,11 +8,6 @@ namespace SoldeVex.PriveBex.Business.Core.Tests
 {
     public class UserAdministrationTests
     {
-        private static string Day(int days)
-        {
-            return DateConverter.Instance.DatetimeToDateStrDB8(DateTime.Now.AddDays(days));
-        }
-
         private static void Config(string name, string value)
         {
             Fixture.Sql("DELETE FROM PCMEPAPPCONFIG WHERE ConfigName = @p0; INSERT INTO PCMEPAPPCONFIG VALUES (@p0, @p1, '1')", name, value);
@@ -108,8 +102,8 @@ namespace SoldeVex.PriveBex.Business.Core.Tests
         {
             Fixture.User("taken");
             Fixture.Sql("DELETE FROM SUSER WHERE UserName = 'mass1'; DELETE FROM SUSERGENERALDATA WHERE UserName = 'mass1'; DELETE FROM SUSERROLE WHERE UserName = 'mass1'; DELETE FROM SUSERPROFILE WHERE UserName = 'mass1'; DELETE FROM SUSERPHOTO WHERE UserName = 'mass1'");
-            Fixture.Sql("DELETE FROM PCUSTROLE WHERE RoleId = 'R1'; INSERT INTO PCUSTROLE VALUES ('R1', 'Role one', @p0, @p1)", Day(-1), Day(1));
-            Fixture.Sql("DELETE FROM PCUSTPROFILEID WHERE ProfileID = 'P1'; INSERT INTO PCUSTPROFILEID VALUES ('P1', 'Profile one', @p0, @p1)", Day(-1), Day(1));
+            Fixture.Sql("DELETE FROM PCUSTROLE WHERE RoleId = 'R1'; INSERT INTO PCUSTROLE VALUES ('R1', 'Role one', @p0, @p1)", Fixture.Day(-1), Fixture.Day(1));
+            Fixture.Sql("DELETE FROM PCUSTPROFILEID WHERE ProfileID = 'P1'; INSERT INTO PCUSTPROFILEID VALUES ('P1', 'Profile one', @p0, @p1)", Fixture.Day(-1), Fixture.Day(1));
             Func<string, Dictionary<string, object>> row = name => new Dictionary<string, object>()
             {
                 { "FullName", "Mass " + name }, { "UserName", name }, { "EmployeeID", "E9" }, { "UserType", "all" }, { "Password", "pw" }, { "Roles", "R1" }, { "Profile", "P1" },
@@ -131,7 +125,7 @@ namespace SoldeVex.PriveBex.Business.Core.Tests
         public void SaveToTempUserThenMailTheGeneratedUsers()
         {
             Fixture.Sql("DELETE FROM PCMEPUSERGENERATEDMAIL; DELETE FROM PHRPA0012 WHERE EmployeeID = 'E9'");
-            Fixture.Sql("INSERT INTO PHRPA0012 VALUES ('E9', @p0, @p1, '0010', 'e9@example.org')", Day(-1), Day(1));
+            Fixture.Sql("INSERT INTO PHRPA0012 VALUES ('E9', @p0, @p1, '0010', 'e9@example.org')", Fixture.Day(-1), Fixture.Day(1));
             var users = new[]
             {
                 new Dictionary<string, object>() { { "EmployeeID", "E9" }, { "UserName", "gen1" }, { "UserType", "all" }, { "Password", "pw" }, { "PasswordHit", "usual" } },
