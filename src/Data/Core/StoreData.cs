@@ -23,19 +23,18 @@ namespace SoldeVex.PriveBex.Data.Core
         /// </summary>
         public IEnumerable<Dictionary<string, string>> LoadDataSource(string storeName, object[] _params, string token, ref string errorMessage)
         {
-            DbAccess access = DatabaseFactory.CreateAccess();
-            DbParameter[] noParams = new DbParameter[0];
-            DbParameter[] storeParams = { new DbParameter() { Name = "@p0", Value = storeName } };
-            Dictionary<string, object> store = access.ExecuteToDictionary(storeParams, ref noParams, "SELECT StoreQuery FROM SSTORE WHERE StoreName = @p0", ref errorMessage).FirstOrDefault();
+            List<WhereClause> where = new List<WhereClause>();
+            where.Add(new WhereClause() { FieldName = "StoreName", Operator = WhereClauseOperator.Equal, TargetValue = storeName });
+            Dictionary<string, object> store = DatabaseFactory.Create().GetData("SSTORE", where).FirstOrDefault();
             if (store == null)
             {
-                if (string.IsNullOrEmpty(errorMessage))
-                    errorMessage = string.Format("Store {0} does not exist.", storeName);
+                errorMessage = string.Format("Store {0} does not exist.", storeName);
                 return new List<Dictionary<string, string>>();
             }
 
+            DbParameter[] noParams = new DbParameter[0];
             DbParameter[] parameters = _params.Select((p, i) => new DbParameter() { Name = "@p" + i, Value = p }).ToArray();
-            return access.ExecuteToDictionary(parameters, ref noParams, store["StoreQuery"].ToString(), ref errorMessage)
+            return DatabaseFactory.CreateAccess().ExecuteToDictionary(parameters, ref noParams, store["StoreQuery"].ToString(), ref errorMessage)
                 .Select(row => row.ToDictionary(c => c.Key, c => c.Value.ToString(), StringComparer.OrdinalIgnoreCase))
                 .ToList();
         }

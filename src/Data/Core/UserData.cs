@@ -22,7 +22,15 @@ namespace SoldeVex.PriveBex.Data.Core
         {
             UserData user = FromRow(FindUser("SUSER", clientID, userName, ldapID));
             if (user != null)
+            {
                 user.LangId = language;
+                Dictionary<string, object> general = GetName(user.UserName);
+                if (general != null)
+                {
+                    user.FullName = general["Name"].ToString();
+                    user.EmployeeID = general["EmployeeID"].ToString();
+                }
+            }
             return user;
         }
 
@@ -96,12 +104,6 @@ namespace SoldeVex.PriveBex.Data.Core
                 return null;
             UserData user = new UserData() { UserID = row["UserID"].ToString() };
             user.Fill(row);
-            Dictionary<string, object> general = GetName(user.UserName);
-            if (general != null)
-            {
-                user.FullName = general["Name"].ToString();
-                user.EmployeeID = general["EmployeeID"].ToString();
-            }
             return user;
         }
     }
