@@ -102,6 +102,8 @@ namespace SoldeVex.PriveBex.Business.Core.Tests
 
             var login = ERecruitmentAuthFactory.Instance.CheckAuth("C1", null, "applicant", "pw", "EN");
             Assert.Equal("User specified does not have valid User License Code for Client ID : C1.", login.message.text);
+            login = ERecruitmentAuthFactory.Instance.CheckAuth("C1", "\0", "applicant", "pw", "EN");
+            Assert.Equal("User specified does not have valid User License Code for Client ID : C1.", login.message.text);
 
             Fixture.Sql("UPDATE PHRERECUSER SET Token = 'app', ExpiredAt = @p0 WHERE UserName = 'applicant'", Minutes(5));
             var session = ERecruitmentAuthFactory.Instance.CheckSession("app");

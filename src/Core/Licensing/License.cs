@@ -25,13 +25,14 @@ namespace SoldeVex.PriveBex.Core.Licensing
         }
 
         /// <summary>
-        /// The user licence code: the licence type, "-", and the HMAC of the user name and type keyed with the secret.
+        /// The user licence code: the licence type, "-", and the SHA-256 digest, in hex, of the secret, the user name
+        /// and the type joined with "|". It matches only the very secret it was made with.
         /// </summary>
         public string GenerateUserLicense(string userName, string licenseType, string clientSecret)
         {
-            using (HMACSHA256 hmac = new HMACSHA256(Encoding.UTF8.GetBytes(clientSecret)))
+            using (SHA256 sha = SHA256.Create())
             {
-                return licenseType + "-" + Hex(hmac.ComputeHash(Encoding.UTF8.GetBytes(userName + "|" + licenseType)));
+                return licenseType + "-" + Hex(sha.ComputeHash(Encoding.UTF8.GetBytes(clientSecret + "|" + userName + "|" + licenseType)));
             }
         }
 

@@ -79,12 +79,10 @@ namespace SoldeVex.PriveBex.Data.Core
             List<SolreraDataField> fields = new List<SolreraDataField>();
             fields.Add(new SolreraDataField() { FieldName = "ClientID", FieldDataType = DataType.Varchar, DataValue = ClientID });
             fields.Add(new SolreraDataField() { FieldName = "UserName", FieldDataType = DataType.Varchar, DataValue = UserName });
-            fields.Add(new SolreraDataField() { FieldName = "UserID", FieldDataType = DataType.Varchar, DataValue = UserID });
             fields.Add(new SolreraDataField() { FieldName = "Password", FieldDataType = DataType.Varchar, DataValue = Password });
             fields.Add(new SolreraDataField() { FieldName = "Nick", FieldDataType = DataType.Varchar, DataValue = Nick });
             fields.Add(new SolreraDataField() { FieldName = "LdapID", FieldDataType = DataType.Varchar, DataValue = LdapID });
             fields.Add(new SolreraDataField() { FieldName = "UserLicenseCode", FieldDataType = DataType.Varchar, DataValue = UserLicenseCode });
-            fields.Add(new SolreraDataField() { FieldName = "UserType", FieldDataType = DataType.Varchar, DataValue = UserType });
             fields.Add(new SolreraDataField() { FieldName = "ValidFrom", FieldDataType = DataType.Varchar, DataValue = DateConverter.Instance.DatetimeToDateStrDB8(DateTime.Now) });
             fields.Add(new SolreraDataField() { FieldName = "ValidThrough", FieldDataType = DataType.Varchar, DataValue = "99991231" });
             fields.Add(new SolreraDataField() { FieldName = "Active", FieldDataType = DataType.Varchar, DataValue = "1" });
@@ -93,7 +91,6 @@ namespace SoldeVex.PriveBex.Data.Core
 
             fields.Clear();
             fields.Add(new SolreraDataField() { FieldName = "UserName", FieldDataType = DataType.Varchar, DataValue = UserName });
-            fields.Add(new SolreraDataField() { FieldName = "EmployeeID", FieldDataType = DataType.Varchar, DataValue = EmployeeID });
             fields.Add(new SolreraDataField() { FieldName = "Name", FieldDataType = DataType.Varchar, DataValue = FullName });
             return added + db.InsertData("SUSERGENERALDATA", fields);
         }

@@ -62,8 +62,6 @@ namespace SoldeVex.PriveBex.Data.Core
             fields.Add(new SolreraDataField() { FieldName = "UserName", FieldDataType = DataType.Varchar, DataValue = UserName });
             fields.Add(new SolreraDataField() { FieldName = "Password", FieldDataType = DataType.Varchar, DataValue = Password });
             fields.Add(new SolreraDataField() { FieldName = "FullName", FieldDataType = DataType.Varchar, DataValue = FullName });
-            fields.Add(new SolreraDataField() { FieldName = "Nick", FieldDataType = DataType.Varchar, DataValue = Nick });
-            fields.Add(new SolreraDataField() { FieldName = "LdapID", FieldDataType = DataType.Varchar, DataValue = LdapID });
             fields.Add(new SolreraDataField() { FieldName = "KTPNumber", FieldDataType = DataType.Varchar, DataValue = KTPNumber });
             fields.Add(new SolreraDataField() { FieldName = "Email", FieldDataType = DataType.Varchar, DataValue = Email });
             fields.Add(new SolreraDataField() { FieldName = "BirthDate", FieldDataType = DataType.Varchar, DataValue = BirthDate });
@@ -88,14 +86,7 @@ namespace SoldeVex.PriveBex.Data.Core
         {
             if (row == null)
                 return null;
-            UserERecruitment user = new UserERecruitment()
-            {
-                FullName = row["FullName"].ToString(),
-                KTPNumber = row["KTPNumber"].ToString(),
-                Email = row["Email"].ToString(),
-                BirthDate = row["BirthDate"].ToString(),
-                ValidFrom = row["ValidFrom"].ToString()
-            };
+            UserERecruitment user = new UserERecruitment() { FullName = row["FullName"].ToString() };
             user.Fill(row);
             return user;
         }
