@@ -1,5 +1,4 @@
 using SoldeVex.PriveBex.Data.Access;
-using System.Collections.Generic;
 using System.Linq;
 using System.Net.Mail;
 
@@ -28,10 +27,7 @@ namespace SoldeVex.PriveBex.Core.MailUtility
 
         private string GetConfig(string name)
         {
-            List<WhereClause> where = new List<WhereClause>();
-            where.Add(new WhereClause() { FieldName = "ConfigName", Operator = WhereClauseOperator.Equal, TargetValue = name });
-            where.Add(new WhereClause() { FieldName = "Active", Operator = WhereClauseOperator.Equal, TargetValue = "1" });
-            return db.GetData("PCMEPAPPCONFIG", where).First()["Value"].ToString();
+            return db.GetData("PCMEPAPPCONFIG", WhereClause.AllEqual("ConfigName", name, "Active", "1")).First()["Value"].ToString();
         }
     }
 }

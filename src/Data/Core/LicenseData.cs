@@ -29,11 +29,7 @@ namespace SoldeVex.PriveBex.Data.Core
         /// </summary>
         public static void GetLicenseData(string clientID, string clientSecret)
         {
-            IDatabase db = DatabaseFactory.Create();
-            List<WhereClause> where = new List<WhereClause>();
-            where.Add(new WhereClause() { FieldName = "ClientID", Operator = WhereClauseOperator.Equal, TargetValue = clientID });
-            where.Add(new WhereClause() { FieldName = "LicenseKey", Operator = WhereClauseOperator.Equal, TargetValue = clientSecret });
-            Dictionary<string, object> row = db.GetData("SLICENSE", where).FirstOrDefault();
+            Dictionary<string, object> row = DatabaseFactory.Create().GetData("SLICENSE", WhereClause.AllEqual("ClientID", clientID, "LicenseKey", clientSecret)).FirstOrDefault();
 
             Instance.Remove(clientID);
             if (row != null)

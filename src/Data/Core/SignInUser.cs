@@ -36,7 +36,7 @@ namespace SoldeVex.PriveBex.Data.Core
             fields.Add(new SolreraDataField() { FieldName = "ExpiredAt", FieldDataType = DataType.Varchar, DataValue = ExpiredAt });
             fields.Add(new SolreraDataField() { FieldName = "LastLogin", FieldDataType = DataType.Varchar, DataValue = LastLogin });
             fields.Add(new SolreraDataField() { FieldName = "LangId", FieldDataType = DataType.Varchar, DataValue = LangId });
-            return DatabaseFactory.Create().UpdateData(TableName, fields, Where("UserName", UserName)) > 0;
+            return DatabaseFactory.Create().UpdateData(TableName, fields, WhereClause.AllEqual("UserName", UserName)) > 0;
         }
 
         protected void Fill(Dictionary<string, object> row)
@@ -56,17 +56,7 @@ namespace SoldeVex.PriveBex.Data.Core
 
         protected static Dictionary<string, object> Find(string tableName, params string[] fieldsAndValues)
         {
-            return DatabaseFactory.Create().GetData(tableName, Where(fieldsAndValues)).FirstOrDefault();
-        }
-
-        protected static List<WhereClause> Where(params string[] fieldsAndValues)
-        {
-            List<WhereClause> where = new List<WhereClause>();
-            for (int i = 0; i < fieldsAndValues.Length; i += 2)
-            {
-                where.Add(new WhereClause() { FieldName = fieldsAndValues[i], Operator = WhereClauseOperator.Equal, TargetValue = fieldsAndValues[i + 1] });
-            }
-            return where;
+            return DatabaseFactory.Create().GetData(tableName, WhereClause.AllEqual(fieldsAndValues)).FirstOrDefault();
         }
 
         /// <summary>

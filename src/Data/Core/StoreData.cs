@@ -23,9 +23,7 @@ namespace SoldeVex.PriveBex.Data.Core
         /// </summary>
         public IEnumerable<Dictionary<string, string>> LoadDataSource(string storeName, object[] _params, string token, ref string errorMessage)
         {
-            List<WhereClause> where = new List<WhereClause>();
-            where.Add(new WhereClause() { FieldName = "StoreName", Operator = WhereClauseOperator.Equal, TargetValue = storeName });
-            Dictionary<string, object> store = DatabaseFactory.Create().GetData("SSTORE", where).FirstOrDefault();
+            Dictionary<string, object> store = DatabaseFactory.Create().GetData("SSTORE", WhereClause.AllEqual("StoreName", storeName)).FirstOrDefault();
             if (store == null)
             {
                 errorMessage = string.Format("Store {0} does not exist.", storeName);

@@ -16,11 +16,7 @@ namespace SoldeVex.PriveBex.Core.Application.Message
 
         public static SolreraMessage GetMessageWithParam(string code, string language, string param)
         {
-            IDatabase db = DatabaseFactory.Create();
-            List<WhereClause> where = new List<WhereClause>();
-            where.Add(new WhereClause() { FieldName = "MessageCode", Operator = WhereClauseOperator.Equal, TargetValue = code });
-            where.Add(new WhereClause() { FieldName = "LangID", Operator = WhereClauseOperator.Equal, TargetValue = language });
-            Dictionary<string, object> row = db.GetData("SMESSAGE", where).FirstOrDefault();
+            Dictionary<string, object> row = DatabaseFactory.Create().GetData("SMESSAGE", WhereClause.AllEqual("MessageCode", code, "LangID", language)).FirstOrDefault();
 
             SolreraMessage message = new SolreraMessage() { type = MessageType.Info };
             if (row != null)
