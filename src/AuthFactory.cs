@@ -116,28 +116,31 @@ namespace SoldeVex.PriveBex.Business.Core
                 }
 
                 string authType = UserData.GetAuthType(clientID, userName);
-                // Unknown or missing auth types fall back to local login.
+                // Unknown or missing auth types fall back to local login. The type is kept in a local,
+                // because the LoginType property is shared by every caller of the singleton.
+                LoginType loginType;
                 switch (authType)
                 {
                     case "1":
-                        LoginType = LoginType.SolreraAuth;
+                        loginType = LoginType.SolreraAuth;
                         break;
                     case "2":
-                        LoginType = LoginType.LdapAuth;
+                        loginType = LoginType.LdapAuth;
                         break;
                     default:
-                        LoginType = LoginType.SolreraAuth;
+                        loginType = LoginType.SolreraAuth;
                         break;
                 }
+                LoginType = loginType;
 
                 string UserNameCheck = string.Empty;
                 string LdapUserNameCheck = string.Empty;
                 // Only one of the two names is filled in. Local logins look the user up by user
                 // name, and directory logins look them up by LDAP name. The other name stays
                 // empty.
-                if (LoginType == LoginType.SolreraAuth)
+                if (loginType == LoginType.SolreraAuth)
                     UserNameCheck = userName;
-                else if (LoginType == LoginType.LdapAuth)
+                else if (loginType == LoginType.LdapAuth)
                     LdapUserNameCheck = userName;
 
                 UserData user = UserData.Get(clientID, UserNameCheck, LdapUserNameCheck, language);
@@ -224,9 +227,9 @@ namespace SoldeVex.PriveBex.Business.Core
                 }
 
 
-                // The LoginType value is used as the array index, so the order of loginInstance
+                // The login type is used as the array index, so the order of loginInstance
                 // must match the enum: SolreraAuth at 0 and LdapAuth at 1.
-                success = loginInstance[(int)LoginType].Login(user, password);
+                success = loginInstance[(int)loginType].Login(user, password);
 
                 if (success)
                 {
@@ -234,9 +237,9 @@ namespace SoldeVex.PriveBex.Business.Core
                     where.Add(new WhereClause() { FieldName = "ConfigName", Operator = WhereClauseOperator.Equal, TargetValue = "SYSCEKACTIVEDAYS" });
                     where.Add(new WhereClause() { FieldName = "Active", Operator = WhereClauseOperator.Equal, TargetValue = "1" });
                     Dictionary<string, object> getDataResultcken = db.GetData("PCMEPAPPCONFIG", where).FirstOrDefault();
-                    // An empty Value reads as "0", which turns the inactivity check off. Only the
-                    // exact value "1" turns it on.
-                    string sysCekActiveDaysvalue = string.IsNullOrEmpty(getDataResultcken["Value"].ToString()) ? "0" : getDataResultcken["Value"].ToString();
+                    // A missing row or an empty Value reads as "0", which turns the inactivity check
+                    // off. Only the exact value "1" turns it on.
+                    string sysCekActiveDaysvalue = getDataResultcken == null || string.IsNullOrEmpty(getDataResultcken["Value"].ToString()) ? "0" : getDataResultcken["Value"].ToString();
 
                     if (sysCekActiveDaysvalue == "1")
                     {
@@ -244,10 +247,10 @@ namespace SoldeVex.PriveBex.Business.Core
                         where.Add(new WhereClause() { FieldName = "ConfigName", Operator = WhereClauseOperator.Equal, TargetValue = "SYSPSWEXPDAY" });
                         where.Add(new WhereClause() { FieldName = "Active", Operator = WhereClauseOperator.Equal, TargetValue = "1" });
                         Dictionary<string, object> getDataResult = db.GetData("PCMEPAPPCONFIG", where).FirstOrDefault();
-                        // An empty Value becomes 9999999 days, so the check is in effect disabled.
-                        // A non-numeric value throws, and the outer catch reports it as the
-                        // message.
-                        int sysExpDayValue = string.IsNullOrEmpty(getDataResult["Value"].ToString()) ? 9999999 : int.Parse(getDataResult["Value"].ToString());
+                        // A missing row or an empty Value becomes 9999999 days, so the check is in
+                        // effect disabled. A non-numeric value throws, and the outer catch reports it
+                        // as the message.
+                        int sysExpDayValue = getDataResult == null || string.IsNullOrEmpty(getDataResult["Value"].ToString()) ? 9999999 : int.Parse(getDataResult["Value"].ToString());
 
                         DateTime dateTimeNow = DateTime.Now;
                         // A user with no recorded last login is treated as logging in now. That
@@ -256,7 +259,7 @@ namespace SoldeVex.PriveBex.Business.Core
                         double totalDays = (dateTimeNow - lastLogin).TotalDays;
 
                         where.Clear();
-                        where.Add(new WhereClause() { FieldName = "UserName", Operator = WhereClauseOperator.Equal, TargetValue = userName });
+                        where.Add(new WhereClause() { FieldName = "UserName", Operator = WhereClauseOperator.Equal, TargetValue = user.UserName });
                         Dictionary<string, object> getLockValue = db.GetData("suser", where).FirstOrDefault();
                         string lockValue = getLockValue["Lock"].ToString();
                         // A Lock value of "2" exempts the account from the inactivity rule. For
@@ -279,7 +282,7 @@ namespace SoldeVex.PriveBex.Business.Core
 
                         // The new expiry, the token and LastLogin are saved together by
                         // UpdateToken. The login only succeeds if that save succeeds.
-                        ExpiredTo = GetNextTokenExpiredAt(userName);
+                        ExpiredTo = GetNextTokenExpiredAt(user.UserName);
 
                         string dateNow = DateConverter.Instance.DatetimeToDateStrDB14(DateTime.Now);
 
@@ -332,7 +335,7 @@ namespace SoldeVex.PriveBex.Business.Core
             {
                 where.Clear();
                 List<SolreraDataField> Fields = new List<SolreraDataField>();
-                where.Add(new WhereClause() { FieldName = "UserName", Operator = WhereClauseOperator.Equal, TargetValue = userName });
+                where.Add(new WhereClause() { FieldName = "UserName", Operator = WhereClauseOperator.Equal, TargetValue = result.data.UserName });
                 Fields.Add(new SolreraDataField() { FieldName = "Lock", FieldDataType = DataType.String, DataValue = "0" });
                 db.UpdateData("suser", Fields, where);
 

@@ -60,25 +60,27 @@ namespace SoldeVex.PriveBex.Business.Core
                     clientSecret = LicenseFactory.GetClientSecret(clientID);
                 }
 
+                LoginType loginType;
                 switch (UserERecruitment.GetAuthType(clientID, userName))
                 {
                     case "1":
-                        LoginType = LoginType.SolreraAuth;
+                        loginType = LoginType.SolreraAuth;
                         break;
                     case "2":
-                        LoginType = LoginType.LdapAuth;
+                        loginType = LoginType.LdapAuth;
                         break;
                     default:
-                        LoginType = LoginType.SolreraAuth;
+                        loginType = LoginType.SolreraAuth;
                         break;
                 }
+                LoginType = loginType;
 
                 string userNameField = string.Empty;
                 string ldapIDField = string.Empty;
 
-                if (LoginType == LoginType.SolreraAuth)
+                if (loginType == LoginType.SolreraAuth)
                     userNameField = userName;
-                else if (LoginType == LoginType.LdapAuth)
+                else if (loginType == LoginType.LdapAuth)
                     ldapIDField = userName;
                                 
                 UserERecruitment user = UserERecruitment.Get(clientID, userNameField, ldapIDField, language);
@@ -131,7 +133,7 @@ namespace SoldeVex.PriveBex.Business.Core
                     return result;
                 }
 
-                testAuth = loginInstance[(int)LoginType].LoginERecruitment(user, password);
+                testAuth = loginInstance[(int)loginType].LoginERecruitment(user, password);
                 if (testAuth)
                 {
                     string toHashValue = string.Format("{0}{1}{2}{3}", userName, clientID, clientSecret, Guid.NewGuid().ToString());
