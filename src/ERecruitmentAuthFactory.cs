@@ -316,6 +316,8 @@ namespace SoldeVex.PriveBex.Business.Core
                     }
                     else {
                         Password = SecurityFactory.Instance.Hash(NewPass);
+                        // Only a drawn password is mailed: a chosen one is not sent back in plain text.
+                        NewPass = "";
                     }
 
                     

@@ -151,7 +151,9 @@ namespace SoldeVex.PriveBex.Business.Core.Tests
 
             Assert.True(ERecruitmentAuthFactory.Instance.ChangePassword("UserName", "changing", "newpw").success);
             Assert.Equal(SecurityFactory.Instance.Hash("newpw"), Fixture.Value("SELECT Password FROM PHRERECUSER WHERE UserName = 'changing'"));
-            Assert.Contains("your password has been changed newpw", Fixture.Mail("changing@example.org"));
+            string mail = Fixture.Mail("changing@example.org");
+            Assert.Contains("your password has been changed", mail);
+            Assert.DoesNotContain("newpw", mail);
 
             var drawn = ERecruitmentAuthFactory.Instance.ChangePassword("UserName", "changing", "");
             Assert.False(drawn.success);
