@@ -54,7 +54,7 @@ CREATE TABLE PCMEPLOGPASSWORD (LogID integer, UserID text, Password text, Create
 CREATE TABLE PCMEPUSERGENERATEDMAIL (
     EmployeeID text, UserName text, ExternalID text, CompanyID text, UserType text, PasswordPattern text,
     Password text, PasswordHit text, Roles text, Profile text, Lock text, Active text, CreateBy text,
-    ChangeDate text, EmailStatus text, LogStatus text
+    ChangeDate text, EmailStatus text DEFAULT '', LogStatus text DEFAULT ''
 );
 
 CREATE TABLE PCUSTROLE (RoleId text, RoleDescription text, StartDate text, EndDate text);
@@ -94,6 +94,7 @@ INSERT INTO PCMEPGENPARAM (Parameter, Value1, Value2) VALUES
 INSERT INTO SMESSAGE (MessageCode, LangID, MessageText) VALUES
     ('BSNOACTIV', 'EN', 'Your user has not signed in for {0} days. Please contact your administrator.'),
     ('PASSLESSCICLE', 'EN', 'The new password must differ from your last {0} passwords.'),
+    ('ERECUNEW', 'EN', 'Your account has been created. {0}'),
     ('000005', 'EN', 'An error occurred: {0}'),
     ('NOUSER', 'EN', 'The user does not exist.'),
     ('ERECUSTT', 'EN', 'Your personal data has been created or updated.'),

@@ -106,7 +106,7 @@ namespace SoldeVex.PriveBex.Business.Core
                     IDatabase database = DatabaseFactory.Create();
                     MailUtility mailUtil = new MailUtility(database);
                     string credential = "<p>UserName:" + username + "</p><p>Password:" + password + "</p>";
-                    string bodyEmail = GetMessage.GetMessageWithParam("PASSLESSCICLE", "EN", credential).text;
+                    string bodyEmail = GetMessage.GetMessageWithParam("ERECUNEW", "EN", credential).text;
                     mailUtil.SendMail(email, "create User", bodyEmail);
                 }
             }
@@ -218,7 +218,7 @@ namespace SoldeVex.PriveBex.Business.Core
                     emailTarget = dic.FirstOrDefault()["Email"].ToString();
                     dicTarget = dic;
                 }
-                if (emailTarget == "")
+                if (emailTarget == "" && dic.Count() > 0)
                 {
                     string employeeID = dic.FirstOrDefault()["EmployeeID"].ToString();
                     lstWC.Clear();
@@ -781,10 +781,10 @@ namespace SoldeVex.PriveBex.Business.Core
             {
                 MailUtility mailUtil = new MailUtility(db);
 
-                IEnumerable<Dictionary<string, object>> genUser = db.GetData("PCMEPUSERGENERATEDMAIL", lstWC);
-
                 lstWC.Add(new WhereClause { FieldName = "EmailStatus", Operator = WhereClauseOperator.Equal, TargetValue = "" });
                 lstWC.Add(new WhereClause { FieldName = "LogStatus", Operator = WhereClauseOperator.NotEqual, TargetValue = "Success" });
+
+                IEnumerable<Dictionary<string, object>> genUser = db.GetData("PCMEPUSERGENERATEDMAIL", lstWC);
 
                 if (genUser.Count() > 0)
                 {
@@ -805,7 +805,7 @@ namespace SoldeVex.PriveBex.Business.Core
                                 lstWC.Add(new WhereClause { FieldName = "EmployeeID", Operator = WhereClauseOperator.Equal, TargetValue = employeeID });
                                 lstWC.Add(new WhereClause { FieldName = "StartDate", Operator = WhereClauseOperator.GreaterThanEqual, TargetValue = actionDate });
                                 lstWC.Add(new WhereClause { FieldName = "EndDate", Operator = WhereClauseOperator.LessThanEqual, TargetValue = actionDate });
-                                lstWC.Add(new WhereClause { FieldName = "CommunicationType", Operator = WhereClauseOperator.LessThanEqual, TargetValue = paramCOM["Value1"].ToString() });
+                                lstWC.Add(new WhereClause { FieldName = "CommunicationType", Operator = WhereClauseOperator.Equal, TargetValue = paramCOM["Value1"].ToString() });
                                 var dicList = db.GetData("PHRPA0012", lstWC);
                                 if (dicList.Count() > 0)
                                 {
@@ -858,8 +858,9 @@ namespace SoldeVex.PriveBex.Business.Core
                 }
                                     
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                ErrorMessage = ex.Message;
             }
 
             return result;

@@ -32,7 +32,9 @@ namespace SoldeVex.PriveBex.Business.Core.Tests
             Assert.True(UserFactory.Instance.AddUserERecruitment("C1", "mailed", "pw", "3171", "19900101", "Mailed One", "mailed@example.org").success);
 
             Assert.Equal("1", Fixture.Value("SELECT Active FROM PHRERECUSER WHERE UserName = 'mailed'"));
-            Assert.Contains("UserName:mailed", Fixture.Mail("mailed@example.org"));
+            string mail = Fixture.Mail("mailed@example.org");
+            Assert.Contains("Your account has been created.", mail);
+            Assert.Contains("UserName:mailed", mail);
         }
 
         [Fact]
@@ -52,6 +54,10 @@ namespace SoldeVex.PriveBex.Business.Core.Tests
             Assert.Equal("The new password must differ from your last 3 passwords.", again.message.text);
             Assert.Equal("other", Fixture.Value("SELECT Password FROM SUSER WHERE UserName = 'changer'"));
             Assert.Equal("1", Fixture.Value("SELECT COUNT(*) FROM PCMEPLOGPASSWORD WHERE UserID = 'changer'"));
+
+            Fixture.User("nodata");
+            Fixture.Sql("DELETE FROM PCMEPLOGPASSWORD WHERE UserID = 'nodata'; DELETE FROM SUSERGENERALDATA WHERE UserName = 'nodata'");
+            Assert.True(UserFactory.Instance.ChangePassword("nodata", "fresh", "admin").success);
         }
 
         [Fact]
@@ -125,7 +131,7 @@ namespace SoldeVex.PriveBex.Business.Core.Tests
         public void SaveToTempUserThenMailTheGeneratedUsers()
         {
             Fixture.Sql("DELETE FROM PCMEPUSERGENERATEDMAIL; DELETE FROM PHRPA0012 WHERE EmployeeID = 'E9'");
-            Fixture.Sql("INSERT INTO PHRPA0012 VALUES ('E9', @p0, @p1, '0010', 'e9@example.org')", Fixture.Day(-1), Fixture.Day(1));
+            Fixture.Sql("INSERT INTO PHRPA0012 VALUES ('E9', @p0, @p1, '0020', '555-0199'), ('E9', @p0, @p1, '0010', 'e9@example.org')", Fixture.Day(-1), Fixture.Day(1));
             var users = new[]
             {
                 new Dictionary<string, object>() { { "EmployeeID", "E9" }, { "UserName", "gen1" }, { "UserType", "all" }, { "Password", "pw" }, { "PasswordHit", "usual" } },
@@ -139,6 +145,10 @@ namespace SoldeVex.PriveBex.Business.Core.Tests
             string error = "";
             UserFactory.Instance.ServiveSendEmailToUser("PCMEPUSERGENERATEDMAIL", ref error);
             Assert.Contains("Employee E9: your user gen1 (all) has the password pw (hint: usual).", Fixture.Mail("e9@example.org"));
+
+            Fixture.Sql("UPDATE PCMEPUSERGENERATEDMAIL SET EmailStatus = 'Sent'");
+            UserFactory.Instance.ServiveSendEmailToUser("PCMEPUSERGENERATEDMAIL", ref error);
+            Assert.Null(Fixture.Mail("e9@example.org"));
         }
 
         [Fact]
