@@ -29,13 +29,12 @@ namespace SoldeVex.PriveBex.Business.Core
                 if (libraryBin.LibraryFileBinary != null && libraryBin.LibraryFileBinary.Length > 0)
                 {
                     string destinationFile = System.IO.Path.Combine(folderPath, string.Format("{0}.dll", libraryBin.LibraryName));
-                    System.IO.FileStream destinationStream = new System.IO.FileStream(destinationFile, System.IO.FileMode.Create, System.IO.FileAccess.Write);
-                    destinationStream.Write(libraryBin.LibraryFileBinary, 0, libraryBin.LibraryFileBinary.Length);
+                    using (System.IO.FileStream destinationStream = new System.IO.FileStream(destinationFile, System.IO.FileMode.Create, System.IO.FileAccess.Write))
+                        destinationStream.Write(libraryBin.LibraryFileBinary, 0, libraryBin.LibraryFileBinary.Length);
                     if (System.IO.File.Exists(destinationFile))
                     {
                         libraryBin.LibraryFileLocation = destinationFile;
                     }
-                    destinationStream.Close();
                     librariesPhysicalFile.Add(libraryBin);
                 }
             }
