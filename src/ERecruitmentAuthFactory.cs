@@ -293,7 +293,7 @@ namespace SoldeVex.PriveBex.Business.Core
                 System.Collections.Generic.IEnumerable<System.Collections.Generic.Dictionary<string, object>> getData = db.GetData("PHRERECUSER", whereClause);
 
                 if (getData.Count() > 0) {
-                    System.Collections.Generic.Dictionary<string, object> row = getData.FirstOrDefault<System.Collections.Generic.Dictionary<string, object>>();
+                    System.Collections.Generic.Dictionary<string, object> row = getData.FirstOrDefault();
 
                     string Password = "";
 

@@ -53,13 +53,13 @@ namespace SoldeVex.PriveBex.Business.Core
             // 2   := action name
             if (urls.Length > 1)
             {
-                string controllerName = urls[1].ToString();
+                string controllerName = urls[1];
 
                 IDatabase systemDb = DatabaseFactory.Create();
                 List<WhereClause> clause = new List<WhereClause>();
                 clause.Add(new WhereClause() { FieldName = "Name", Operator = WhereClauseOperator.Equal, TargetValue = controllerName });
                 IEnumerable<Dictionary<string, object>> result = systemDb.GetData("SCTRLREGISTER", clause);
-                Dictionary<string, object> controllerObject = result.FirstOrDefault<Dictionary<string, object>>();
+                Dictionary<string, object> controllerObject = result.FirstOrDefault();
                 if (controllerObject != null)
                 {
                     string libraryName = controllerObject["Plugin"].ToString();

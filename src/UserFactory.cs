@@ -135,7 +135,7 @@ namespace SoldeVex.PriveBex.Business.Core
             
             lstWC.Add(new WhereClause { FieldName = "ConfigName", Operator = WhereClauseOperator.Equal, TargetValue = "SYSPSWHISTORY" });
             lstWC.Add(new WhereClause { FieldName = "Active", Operator = WhereClauseOperator.Equal, TargetValue = "1" });
-            Dictionary<string, object> cekAppConfig = (Dictionary<string, object>)database.GetData("PCMEPAPPCONFIG", lstWC).FirstOrDefault();
+            Dictionary<string, object> cekAppConfig = database.GetData("PCMEPAPPCONFIG", lstWC).FirstOrDefault();
             if (cekAppConfig != null && cekAppConfig.Count() > 0)
             {
                 count = int.Parse(cekAppConfig["Value"].ToString());
@@ -225,7 +225,7 @@ namespace SoldeVex.PriveBex.Business.Core
                     if (employeeID != "")
                     {
                         lstWC.Add(new WhereClause { FieldName = "Parameter", Operator = WhereClauseOperator.Equal, TargetValue = "MAILCOMMUNICATION" });
-                        Dictionary<string, object> paramCOM = (Dictionary<string, object>)database.GetData("PCMEPGENPARAM", lstWC).FirstOrDefault();
+                        Dictionary<string, object> paramCOM = database.GetData("PCMEPGENPARAM", lstWC).FirstOrDefault();
                         if (paramCOM.Count() > 0)
                         {
                             lstWC.Clear();
@@ -798,7 +798,7 @@ namespace SoldeVex.PriveBex.Business.Core
                         if (employeeID != "")
                         {
                             lstWC.Add(new WhereClause { FieldName = "Parameter", Operator = WhereClauseOperator.Equal, TargetValue = "MAILCOMMUNICATION" });
-                            Dictionary<string, object> paramCOM = (Dictionary<string, object>)db.GetData("PCMEPGENPARAM", lstWC).FirstOrDefault();
+                            Dictionary<string, object> paramCOM = db.GetData("PCMEPGENPARAM", lstWC).FirstOrDefault();
                             if (paramCOM.Count() > 0)
                             {
                                 lstWC.Clear();
@@ -880,9 +880,9 @@ namespace SoldeVex.PriveBex.Business.Core
                 InsertData objInsertData = new InsertData();
                 foreach (Dictionary<string, object> row in UserData)
                 {
-                    IEnumerable<Dictionary<string, object>> userTMP = new List<Dictionary<string, object>>();
+                    List<Dictionary<string, object>> userTMP = new List<Dictionary<string, object>>();
 
-                    ((List<Dictionary<string, object>>)userTMP).Add(row);
+                    userTMP.Add(row);
                     objInsertData.SaveTableData(TableName, userTMP, Data.Element.ActionSave.Add, Token, ref msg);
                     row.Add("LogStatus", msg.text);
                     UserDataTemp.Add(row);
