@@ -386,8 +386,7 @@ namespace SoldeVex.PriveBex.Business.Core
 
                     var resultBS = GetMessage.Get("BSCHANGEPASS", LangID).text;
                     var resultLog = GetMessage.GetMessageWithParam("BSLASTLOG", LangID, lastlog).text;
-                    var fresul = resultLog + resultBS;
-                    result.data = fresul;
+                    result.data = resultLog + resultBS;
                 }
                 else
                 {
@@ -462,7 +461,6 @@ namespace SoldeVex.PriveBex.Business.Core
                     }
 
                     DateTime timeMinus = DateTime.Now.AddMinutes(time);
-                    string tempLoginDate = DateConverter.Instance.DatetimeToDateStrDB14(timeMinus);
 
                     //cek untuk lock user
                     lstWC.Clear();
@@ -509,7 +507,6 @@ namespace SoldeVex.PriveBex.Business.Core
                     }
 
                     DateTime timeMinus = DateTime.Now.AddMinutes(time);
-                    string tempLoginDate = DateConverter.Instance.DatetimeToDateStrDB14(timeMinus);
 
                     //cek untuk lock user
                     lstWC.Clear();
