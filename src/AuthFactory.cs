@@ -96,7 +96,7 @@ namespace SoldeVex.PriveBex.Business.Core
         public SolreraResult<UserContract> CheckAuth(string clientID, string clientSecret, string userName, string password, string language,string PortType)
         {
             bool success = false;
-            string hashedPassword = string.Empty;
+            string token = string.Empty;
 
             string ExpiredTo = string.Empty;
             SolreraResult<UserContract> result = new SolreraResult<UserContract>();
@@ -236,21 +236,21 @@ namespace SoldeVex.PriveBex.Business.Core
                     where.Clear();
                     where.Add(new WhereClause() { FieldName = "ConfigName", Operator = WhereClauseOperator.Equal, TargetValue = "SYSCEKACTIVEDAYS" });
                     where.Add(new WhereClause() { FieldName = "Active", Operator = WhereClauseOperator.Equal, TargetValue = "1" });
-                    Dictionary<string, object> getDataResultcken = db.GetData("PCMEPAPPCONFIG", where).FirstOrDefault();
+                    Dictionary<string, object> cfgSYSCEKACTIVEDAYS = db.GetData("PCMEPAPPCONFIG", where).FirstOrDefault();
                     // A missing row or an empty Value reads as "0", which turns the inactivity check
                     // off. Only the exact value "1" turns it on.
-                    string sysCekActiveDaysvalue = getDataResultcken == null || string.IsNullOrEmpty(getDataResultcken["Value"].ToString()) ? "0" : getDataResultcken["Value"].ToString();
+                    string sysCekActiveDaysvalue = cfgSYSCEKACTIVEDAYS == null || string.IsNullOrEmpty(cfgSYSCEKACTIVEDAYS["Value"].ToString()) ? "0" : cfgSYSCEKACTIVEDAYS["Value"].ToString();
 
                     if (sysCekActiveDaysvalue == "1")
                     {
                         where.Clear();
                         where.Add(new WhereClause() { FieldName = "ConfigName", Operator = WhereClauseOperator.Equal, TargetValue = "SYSPSWEXPDAY" });
                         where.Add(new WhereClause() { FieldName = "Active", Operator = WhereClauseOperator.Equal, TargetValue = "1" });
-                        Dictionary<string, object> getDataResult = db.GetData("PCMEPAPPCONFIG", where).FirstOrDefault();
+                        Dictionary<string, object> cfgSYSPSWEXPDAY = db.GetData("PCMEPAPPCONFIG", where).FirstOrDefault();
                         // A missing row or an empty Value becomes 9999999 days, so the check is in
                         // effect disabled. A non-numeric value throws, and the outer catch reports it
                         // as the message.
-                        int sysExpDayValue = getDataResult == null || string.IsNullOrEmpty(getDataResult["Value"].ToString()) ? 9999999 : int.Parse(getDataResult["Value"].ToString());
+                        int sysExpDayValue = cfgSYSPSWEXPDAY == null || string.IsNullOrEmpty(cfgSYSPSWEXPDAY["Value"].ToString()) ? 9999999 : int.Parse(cfgSYSPSWEXPDAY["Value"].ToString());
 
                         DateTime dateTimeNow = DateTime.Now;
                         // A user with no recorded last login is treated as logging in now. That
@@ -278,7 +278,7 @@ namespace SoldeVex.PriveBex.Business.Core
                         // The new GUID makes every token differ, even for the same user, client
                         // and secret. The token is a hash of this string, not of the password.
                         string salt = string.Format("{0}{1}{2}{3}", userName, clientID, clientSecret, Guid.NewGuid().ToString());
-                        hashedPassword = SecurityFactory.Instance.Hash(salt);
+                        token = SecurityFactory.Instance.Hash(salt);
 
                         // The new expiry, the token and LastLogin are saved together by
                         // UpdateToken. The login only succeeds if that save succeeds.
@@ -286,7 +286,7 @@ namespace SoldeVex.PriveBex.Business.Core
 
                         string dateNow = DateConverter.Instance.DatetimeToDateStrDB14(DateTime.Now);
 
-                        user.Token = hashedPassword;
+                        user.Token = token;
                         user.ExpiredAt = ExpiredTo;
                         user.LastLogin = dateNow;
 

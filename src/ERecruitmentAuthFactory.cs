@@ -145,8 +145,8 @@ namespace SoldeVex.PriveBex.Business.Core
                     string lastLogin = DateConverter.Instance.DatetimeToDateStrDB14(DateTime.Now);
                     user.LastLogin = lastLogin;
 
-                    bool updateToken0 = user.UpdateToken();
-                    if (updateToken0)
+                    bool updateToken = user.UpdateToken();
+                    if (updateToken)
                     {
                         result.success = true;
                         result.data = new UserContract() 
@@ -279,8 +279,8 @@ namespace SoldeVex.PriveBex.Business.Core
 
         public SolreraResult ChangePassword(string Field, string FieldVal, string NewPass)
         {
-            SolreraResult HasilCoba = new SolreraResult();
-            HasilCoba.success = true;
+            SolreraResult result = new SolreraResult();
+            result.success = true;
 
             Data.Access.IDatabase db = Data.Access.DatabaseFactory.Create();
 
@@ -331,25 +331,25 @@ namespace SoldeVex.PriveBex.Business.Core
                 }
                 else {
 
-                    HasilCoba.success = false;
-                    HasilCoba.message.text = GetMessage.GetMessageWithParam("NOUSER", "EN", "").text;
+                    result.success = false;
+                    result.message.text = GetMessage.GetMessageWithParam("NOUSER", "EN", "").text;
 
                 }
 
 
             }
             catch (Exception e) {
-                HasilCoba.success = false;
-                HasilCoba.message.text = e.Message;
+                result.success = false;
+                result.message.text = e.Message;
             }
 
-            return HasilCoba;
+            return result;
         }
 
         public SolreraResult SendMailChangeMD(string TableName, string EmployeeID) {
 
-            SolreraResult HasilCoba = new SolreraResult();
-            HasilCoba.success = true;
+            SolreraResult result = new SolreraResult();
+            result.success = true;
             Data.Access.IDatabase db = Data.Access.DatabaseFactory.Create();
 
             try
@@ -376,11 +376,11 @@ namespace SoldeVex.PriveBex.Business.Core
 
             }
             catch (Exception e) {
-                HasilCoba.success = false;
-                HasilCoba.message.text = e.Message;
+                result.success = false;
+                result.message.text = e.Message;
             }
 
-            return HasilCoba; 
+            return result; 
         }
 
         #endregion
