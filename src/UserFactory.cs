@@ -127,7 +127,7 @@ namespace SoldeVex.PriveBex.Business.Core
             IDatabase database = DatabaseFactory.Create();
 
             List<WhereClause> lstWC = new List<WhereClause>();
-            IQueryString my = QueryFactory.Get();
+            IQueryString queryString = QueryFactory.Get();
 
             int count = 5;
 
@@ -143,11 +143,11 @@ namespace SoldeVex.PriveBex.Business.Core
 
             try
             {
-                string query = my.QueryGetMaxID(username,pass);
+                string query = queryString.QueryGetMaxID(username,pass);
                 string errorMessage = string.Empty;
                 DataSet dataSet = database.GetDataSetByQuery(false, query, ref errorMessage);
 
-                query = my.QueryGetMaxLogID(username);
+                query = queryString.QueryGetMaxLogID(username);
                 DataSet dataSetLog = database.GetDataSetByQuery(false, query, ref errorMessage);
                 
                 DataRow dataRow = dataSet.Tables[0].Select().FirstOrDefault();
@@ -184,13 +184,13 @@ namespace SoldeVex.PriveBex.Business.Core
                         ldf.Add(new SolreraDataField { FieldName = "Password", FieldDataType = DataType.Varchar, DataValue = pass });
                         database.UpdateData("SUSER", ldf, lstWC);
 
-                        List<SolreraDataField> ldf1 = new List<SolreraDataField>();
-                        ldf1.Add(new SolreraDataField { FieldName = "LogID", FieldDataType = DataType.Number, DataValue = (total + 1) });
-                        ldf1.Add(new SolreraDataField { FieldName = "UserID", FieldDataType = DataType.Varchar, DataValue = username });
-                        ldf1.Add(new SolreraDataField { FieldName = "Password", FieldDataType = DataType.Varchar, DataValue = pass });
-                        ldf1.Add(new SolreraDataField { FieldName = "CreateBy", FieldDataType = DataType.Varchar, DataValue = CreateBy });                
-                        ldf1.Add(new SolreraDataField { FieldName = "CreateDate", FieldDataType = DataType.Varchar, DataValue = DateConverter.Instance.DatetimeToDateStrDB14(DateTime.Now) });
-                        database.InsertData("PCMEPLOGPASSWORD", ldf1);
+                        List<SolreraDataField> logLDF = new List<SolreraDataField>();
+                        logLDF.Add(new SolreraDataField { FieldName = "LogID", FieldDataType = DataType.Number, DataValue = (total + 1) });
+                        logLDF.Add(new SolreraDataField { FieldName = "UserID", FieldDataType = DataType.Varchar, DataValue = username });
+                        logLDF.Add(new SolreraDataField { FieldName = "Password", FieldDataType = DataType.Varchar, DataValue = pass });
+                        logLDF.Add(new SolreraDataField { FieldName = "CreateBy", FieldDataType = DataType.Varchar, DataValue = CreateBy });                
+                        logLDF.Add(new SolreraDataField { FieldName = "CreateDate", FieldDataType = DataType.Varchar, DataValue = DateConverter.Instance.DatetimeToDateStrDB14(DateTime.Now) });
+                        database.InsertData("PCMEPLOGPASSWORD", logLDF);
                     }
                     else
                     {
