@@ -4,7 +4,10 @@ using SoldeVex.PriveBex.Core.Licensing;
 using SoldeVex.PriveBex.Core.Util.Server;
 using SoldeVex.PriveBex.Service.Core.Contract.Entity;
 using SoldeVex.PriveBex.Core.Util;
+using SoldeVex.PriveBex.Core.MailUtility;
+using SoldeVex.PriveBex.Data.Access;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 
 namespace SoldeVex.PriveBex.Business.Core
@@ -282,30 +285,30 @@ namespace SoldeVex.PriveBex.Business.Core
             SolreraResult result = new SolreraResult();
             result.success = true;
 
-            Data.Access.IDatabase db = Data.Access.DatabaseFactory.Create();
+            IDatabase db = DatabaseFactory.Create();
 
             try
             {
-                System.Collections.Generic.List<Data.Access.WhereClause> whereClause = new System.Collections.Generic.List<Data.Access.WhereClause>();
-                System.Collections.Generic.List<Data.Access.SolreraDataField> saveData = new System.Collections.Generic.List<Data.Access.SolreraDataField>();
+                List<WhereClause> whereClause = new List<WhereClause>();
+                List<SolreraDataField> saveData = new List<SolreraDataField>();
 
-                whereClause.Add(new Data.Access.WhereClause() { FieldName = Field, Operator = Data.Access.WhereClauseOperator.Equal, TargetValue = FieldVal });
-                System.Collections.Generic.IEnumerable<System.Collections.Generic.Dictionary<string, object>> getData = db.GetData("PHRERECUSER", whereClause);
+                whereClause.Add(new WhereClause() { FieldName = Field, Operator = WhereClauseOperator.Equal, TargetValue = FieldVal });
+                IEnumerable<Dictionary<string, object>> getData = db.GetData("PHRERECUSER", whereClause);
 
                 if (getData.Count() > 0) {
-                    System.Collections.Generic.Dictionary<string, object> row = getData.FirstOrDefault();
+                    Dictionary<string, object> row = getData.FirstOrDefault();
 
                     string Password = "";
 
                     if (NewPass == "") {
-                        Data.Access.DataConfigSection dataConfigSection = System.Configuration.ConfigurationManager.GetSection("SolreraDataAccess") as Data.Access.DataConfigSection;
-                        Data.Access.DbAccess dbAccess = new Data.Access.DbAccess(dataConfigSection.DatabaseType, dataConfigSection.Server, dataConfigSection.Database, dataConfigSection.User, dataConfigSection.Password);
+                        DataConfigSection dataConfigSection = System.Configuration.ConfigurationManager.GetSection("SolreraDataAccess") as DataConfigSection;
+                        DbAccess dbAccess = new DbAccess(dataConfigSection.DatabaseType, dataConfigSection.Server, dataConfigSection.Database, dataConfigSection.User, dataConfigSection.Password);
 
-                        Data.Access.DbParameter[] _params = new Data.Access.DbParameter[0];
-                        Data.Access.DbParameter[] ORMParams = new Data.Access.DbParameter[0];
+                        DbParameter[] _params = new DbParameter[0];
+                        DbParameter[] ORMParams = new DbParameter[0];
                         string sqlCommand = "SELECT SUBSTRING(CONVERT(varchar(40), NEWID()),0,9) AS P";
                         string errorMessage = string.Empty;
-                        System.Collections.Generic.List<System.Collections.Generic.Dictionary<string, object>> dt = dbAccess.ExecuteToDictionary(_params, ref ORMParams, sqlCommand, ref errorMessage);
+                        List<Dictionary<string, object>> dt = dbAccess.ExecuteToDictionary(_params, ref ORMParams, sqlCommand, ref errorMessage);
                         if (!string.IsNullOrWhiteSpace(errorMessage))
                             throw new Exception(errorMessage);
 
@@ -321,9 +324,9 @@ namespace SoldeVex.PriveBex.Business.Core
                     }
 
                     
-                    saveData.Add(new Data.Access.SolreraDataField() { FieldName = "Password", FieldDataType = Data.Access.DataType.String, DataValue = Password });
+                    saveData.Add(new SolreraDataField() { FieldName = "Password", FieldDataType = DataType.String, DataValue = Password });
                     db.UpdateData("PHRERECUSER", saveData, whereClause);
-                    SoldeVex.PriveBex.Core.MailUtility.MailUtility mail = new SoldeVex.PriveBex.Core.MailUtility.MailUtility(db);
+                    MailUtility mail = new MailUtility(db);
                     mail.SendMail(row["Email"].ToString(), "Change Password", "your password has been changed " + NewPass);
 
 
@@ -350,19 +353,19 @@ namespace SoldeVex.PriveBex.Business.Core
 
             SolreraResult result = new SolreraResult();
             result.success = true;
-            Data.Access.IDatabase db = Data.Access.DatabaseFactory.Create();
+            IDatabase db = DatabaseFactory.Create();
 
             try
             {
-                System.Collections.Generic.List<Data.Access.WhereClause> whereClause = new System.Collections.Generic.List<Data.Access.WhereClause>();
-                System.Collections.Generic.List<Data.Access.SolreraDataField> saveData = new System.Collections.Generic.List<Data.Access.SolreraDataField>();
+                List<WhereClause> whereClause = new List<WhereClause>();
+                List<SolreraDataField> saveData = new List<SolreraDataField>();
 
-                whereClause.Add(new Data.Access.WhereClause() { FieldName = "EmployeeID", Operator = Data.Access.WhereClauseOperator.Equal, TargetValue = EmployeeID });
-                System.Collections.Generic.IEnumerable<System.Collections.Generic.Dictionary<string, object>> getData = db.GetData("PHRERECUSER", whereClause);
+                whereClause.Add(new WhereClause() { FieldName = "EmployeeID", Operator = WhereClauseOperator.Equal, TargetValue = EmployeeID });
+                IEnumerable<Dictionary<string, object>> getData = db.GetData("PHRERECUSER", whereClause);
 
                 if (getData.Count() > 0) {
                     string msg = "";
-                    SoldeVex.PriveBex.Core.MailUtility.MailUtility mail = new SoldeVex.PriveBex.Core.MailUtility.MailUtility(db);
+                    MailUtility mail = new MailUtility(db);
                 if (TableName.ToUpper() == "PHRRC0002") {
                         msg = GetMessage.GetMessageWithParam("ERECUSTT", "EN", "").text;
                     }
